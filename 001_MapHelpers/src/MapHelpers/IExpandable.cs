@@ -1,0 +1,9 @@
+using System;
+
+namespace MapHelpers
+{
+    public interface IExpandableContent
+    {
+        event EventHandler<EventArgs> ContentSizeChanged;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace MapHelpers
+{
+    public enum LayerSearchType
+    {
+        Topmost,
+        Visible,
+        All,
+        Single
+    }//..enum
+}
