@@ -3,17 +3,6 @@ using System;
 namespace MapHelpers
 {
     /// <summary>
-    /// Contains the layer search types possible
-    /// </summary>
-	public enum LayerSearchType
-    {
-        Topmost,
-        Visible,
-        All,
-        Single
-    }
-
-    /// <summary>
     /// Contains the identify layer search item which can denote a single layer or a special search entity.
     /// The ToString function in the class returns the layer name or alias for the layer
     /// </summary>

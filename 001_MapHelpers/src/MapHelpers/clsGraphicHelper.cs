@@ -35,7 +35,7 @@ namespace MapHelpers
 		/// <param name="MyMap">Map to flash geometry upon</param>
 		/// <param name="g">Geometry to flash</param>
 		/// <param name="ptCenter">Center point of geometry to highlight (only highlights if within extent)</param>
-		public void FlashGeometry(Map MyMap, Geometry g, MapPoint ptCenter)
+		public void FlashGeometry(Map MyMap, Geometry g, MapPoint ptCenter = null)
 		{
 			Envelope env = MyMap.Extent;
 

@@ -11,21 +11,6 @@ using Geometry = ESRI.ArcGIS.Client.Geometry.Geometry;
 namespace MapHelpers
 {
 	/// <summary>
-	/// Contains the tools available for the feature highlighter
-	/// </summary>
-	public enum HighlighterToolType
-	{
-		None,
-		EraserSmall,
-		EraserMedium,
-		EraserLarge,
-		EraserEntire,
-		HighlightYellow,
-		HighlightGreen,
-		HighlightBlue
-	};
-
-	/// <summary>
 	/// Provides map highlights for a drawn shape, and allows partial and entire erasures, if needed
 	/// </summary>
 	public class clsHighlighter

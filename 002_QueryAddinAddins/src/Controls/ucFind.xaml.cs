@@ -229,7 +229,7 @@ namespace QueryAddin {
          if (bNoObjectsFound) {
             // Search through the list of layers if radioall...
             // Check if it is the last available layer.
-            if (_SearchType != LayerSearchType.SINGLE && _iLayerIndex < clsQueryHelper.LayerList.Count - 1) {
+            if (_SearchType != LayerSearchType.Single && _iLayerIndex < clsQueryHelper.LayerList.Count - 1) {
                _iLayerIndex++;
                if (FindNextLayer () == true) {
                   return;
@@ -258,7 +258,7 @@ namespace QueryAddin {
          }
 
          // If the max is reached or this is the only search do not even look at any other layers.
-         if (_iResultCount < MaxResults  && _SearchType != LayerSearchType.SINGLE && _iLayerIndex < clsQueryHelper.LayerList.Count - 1) {
+         if (_iResultCount < MaxResults  && _SearchType != LayerSearchType.Single && _iLayerIndex < clsQueryHelper.LayerList.Count - 1) {
             _iLayerIndex++;
             if (FindNextLayer () == true) {
                return;
@@ -329,7 +329,7 @@ namespace QueryAddin {
 
          cbLayers.Items.Clear ();
          LayerSearchItem lsi;
-         foreach (LayerSearchType lst in new LayerSearchType[] { LayerSearchType.VISIBLE, LayerSearchType.ALL }) {
+         foreach (LayerSearchType lst in new LayerSearchType[] { LayerSearchType.Visible, LayerSearchType.All }) {
             lsi = new LayerSearchItem ();
             lsi.SearchType = lst;
             cbLayers.Items.Add (lsi);
@@ -338,15 +338,15 @@ namespace QueryAddin {
          _QueryableLayers = new List<LayerSearchItem> ();
          foreach (QueryLayer ql in clsQueryHelper.QueryableLayers) {
             lsi = new LayerSearchItem ();
-            lsi.SearchType = LayerSearchType.SINGLE;
+            lsi.SearchType = LayerSearchType.Single;
             lsi.LayerIndex = ql.LayerIndex;
             lsi.SubLayerID = ql.SublayerID;
             lsi.SubLayerName = ql.SublayerName;
             cbLayers.Items.Add (lsi);
             _QueryableLayers.Add (lsi);
          }
-         cbLayers.SelectedIndex = 0; // Select by default LayerSearchType.VISIBLE.
-         _SearchType = LayerSearchType.VISIBLE;
+         cbLayers.SelectedIndex = 0; // Select by default LayerSearchType.Visible.
+         _SearchType = LayerSearchType.Visible;
       }
 
       private void PopulateFieldOptions () {
@@ -354,8 +354,8 @@ namespace QueryAddin {
          // only one layer depending on the search type.
          LayerSearchItem lsi;
          ArcGISDynamicMapServiceLayer ms;
-         bool bSingleLayer = _SearchType == LayerSearchType.SINGLE;
-         bool bUseVisibleLayers = _SearchType == LayerSearchType.VISIBLE;
+         bool bSingleLayer = _SearchType == LayerSearchType.Single;
+         bool bUseVisibleLayers = _SearchType == LayerSearchType.Visible;
          Layer layer;
          Dictionary<int, List<int>> dictQueryable = new Dictionary<int, List<int>> ();
          List<int> fl;
@@ -479,14 +479,14 @@ namespace QueryAddin {
          List<int> llIds = parm.LayerIds;
          llIds.Clear ();
 
-         if (_SearchType == LayerSearchType.SINGLE) {
+         if (_SearchType == LayerSearchType.Single) {
             // Only a single layer/sublayer will be searched.
             LayerSearchItem lsi = (LayerSearchItem) cbLayers.SelectedItem;
             _iLayerIndex = lsi.LayerIndex;
             llIds.Add (lsi.SubLayerID);
          } else {
             // Many layers will be searched.
-            bool bUseVisibleLayers = _SearchType == LayerSearchType.VISIBLE;
+            bool bUseVisibleLayers = _SearchType == LayerSearchType.Visible;
             Layer layer = clsQueryHelper.LayerList[_iLayerIndex];
             clsCommonHelper ch = clsHelperCollection.CommonHelper;
             if (bUseVisibleLayers && ch.IsLayerVisible (layer, _Map) == false) {

@@ -12,6 +12,7 @@ using ESRI.ArcGIS.Client.Tasks;
 using ESRI.ArcGIS.Client.FeatureService;
 using System.Collections.Generic;
 using System.Windows.Controls.Primitives;
+using Geometry = ESRI.ArcGIS.Client.Geometry.Geometry;
 
 namespace QueryAddin
 {
@@ -293,7 +294,7 @@ namespace QueryAddin
         bNothing = true;
       if (bNothing)
       {
-        if (_SearchType != MapHelpers.LayerSearchType.Layer)
+        if (_SearchType != MapHelpers.LayerSearchType.Single)
         {
           // Search next layer
           _iLayerIndex++;
@@ -427,7 +428,7 @@ namespace QueryAddin
       _TreeViewData.Add(idLayer);
 
       // Look for more feature
-      if ((_SearchType == MapHelpers.LayerSearchType.SelectableLayer) || (_SearchType == MapHelpers.LayerSearchType.VisibleLayer))
+      if ((_SearchType == MapHelpers.LayerSearchType.All) || (_SearchType == MapHelpers.LayerSearchType.Visible))
       {
         _iLayerIndex++;
         if (IdentifyNextLayer())
@@ -614,7 +615,7 @@ namespace QueryAddin
 
       // Dump and refresh the list widget
       cbOptions.Items.Clear();
-      MapHelpers.LayerSearchType[] ss = new MapHelpers.LayerSearchType[] { MapHelpers.LayerSearchType.TopmostVisibleLayer, MapHelpers.LayerSearchType.VisibleLayer, MapHelpers.LayerSearchType.SelectableLayer };
+      MapHelpers.LayerSearchType[] ss = new MapHelpers.LayerSearchType[] { MapHelpers.LayerSearchType.Topmost, MapHelpers.LayerSearchType.Visible, MapHelpers.LayerSearchType.All };
       foreach (MapHelpers.LayerSearchType s in ss)
       {
         MapHelpers.LayerSearchItem lsiCh = new MapHelpers.LayerSearchItem();
@@ -625,7 +626,7 @@ namespace QueryAddin
       foreach (MapHelpers.QueryLayer ql in MapHelpers.clsQueryHelper.QueryableLayers)
       {
         MapHelpers.LayerSearchItem lsiCh = new MapHelpers.LayerSearchItem();
-        lsiCh.SearchType = MapHelpers.LayerSearchType.Layer;
+        lsiCh.SearchType = MapHelpers.LayerSearchType.Single;
         lsiCh.LayerIndex = ql.LayerIndex;
         lsiCh.SubLayerID = ql.SublayerID;
         lsiCh.SubLayerName = ql.SublayerName;
@@ -691,7 +692,7 @@ namespace QueryAddin
       Object oSelItem = cbOptions.SelectedItem;
       MapHelpers.LayerSearchItem lsi = (MapHelpers.LayerSearchItem)oSelItem;      
       if(_bGeometryOnly)
-        _SearchType = MapHelpers.LayerSearchType.TopmostVisibleLayer;
+        _SearchType = MapHelpers.LayerSearchType.Topmost;
       else
         _SearchType = lsi.SearchType;
 
@@ -710,13 +711,13 @@ namespace QueryAddin
       bool bVisibleLayersMustBeVisible = false;
       switch (_SearchType)
       {
-        case MapHelpers.LayerSearchType.TopmostVisibleLayer:
+        case MapHelpers.LayerSearchType.Topmost:
           // Query sublayers...
           idParams.LayerOption = LayerOption.top;
           // ... that are visible.
           bVisibleLayersMustBeVisible = true;
           break;
-        case MapHelpers.LayerSearchType.VisibleLayer:
+        case MapHelpers.LayerSearchType.Visible:
           // Query visible sublayers
           idParams.LayerOption = LayerOption.visible;
           // ... that are visible.
@@ -730,7 +731,7 @@ namespace QueryAddin
       }
       // Don't attempt to search invisible layers.
 
-      if (_SearchType == MapHelpers.LayerSearchType.Layer)
+      if (_SearchType == MapHelpers.LayerSearchType.Single)
       {
         // Bastard child situation
         _iLayerIndex = lsi.LayerIndex;

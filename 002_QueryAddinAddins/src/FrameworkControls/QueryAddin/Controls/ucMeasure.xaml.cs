@@ -72,9 +72,9 @@ namespace QueryAddin
 
             // Set the default area unit based on the display units.
             _MapAreaUnits = AreaUnit.Unknown;
-            if (_DisplayUnits == esriUnits.Meters)
+            if (_DisplayUnits == esriUnits.esriMeters)
                 _MapAreaUnits = AreaUnit.SquareMeters;
-            else if (_DisplayUnits == esriUnits.Feet)
+            else if (_DisplayUnits == esriUnits.esriFeet)
                 _MapAreaUnits = AreaUnit.SquareFeet;
 
             _DisplayAreaUnits = _MapAreaUnits;
@@ -203,61 +203,61 @@ namespace QueryAddin
         private void miKilometers_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.Kilometers;
+            _DisplayUnits = esriUnits.esriKilometers;
             UpdateMeasure();
         }
         private void miMeters_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.Meters;
+            _DisplayUnits = esriUnits.esriMeters;
             UpdateMeasure();
         }
         private void miDecimeters_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.Decimeters;
+            _DisplayUnits = esriUnits.esriDecimeters;
             UpdateMeasure();
         }
         private void miCentimeters_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.Centimeters;
+            _DisplayUnits = esriUnits.esriCentimeters;
             UpdateMeasure();
         }
         private void miMillimeters_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.Millimeters;
+            _DisplayUnits = esriUnits.esriMillimeters;
             UpdateMeasure();
         }
         private void miMiles_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.Miles;
+            _DisplayUnits = esriUnits.esriMiles;
             UpdateMeasure();
         }
         private void miNauticalMiles_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.NauticalMiles;
+            _DisplayUnits = esriUnits.esriNauticalMiles;
             UpdateMeasure();
         }
         private void miYards_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.Yards;
+            _DisplayUnits = esriUnits.esriYards;
             UpdateMeasure();
         }
         private void miFeet_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.Feet;
+            _DisplayUnits = esriUnits.esriFeet;
             UpdateMeasure();
         }
         private void miInches_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             UncheckLengths();
-            _DisplayUnits = esriUnits.Inches;
+            _DisplayUnits = esriUnits.esriInches;
             UpdateMeasure();
         }
 
@@ -618,34 +618,34 @@ namespace QueryAddin
 
             switch (_DisplayUnits)
             {
-                case esriUnits.Centimeters:
+                case esriUnits.esriCentimeters:
                     sDisplayUnits = "Centimeters";
                     break;
-                case esriUnits.Decimeters:
+                case esriUnits.esriDecimeters:
                     sDisplayUnits = "Decimeters";
                     break;
-                case esriUnits.Feet:
+                case esriUnits.esriFeet:
                     sDisplayUnits = "Feet";
                     break;
-                case esriUnits.Inches:
+                case esriUnits.esriInches:
                     sDisplayUnits = "Inches";
                     break;
-                case esriUnits.Kilometers:
+                case esriUnits.esriKilometers:
                     sDisplayUnits = "Kilometers";
                     break;
-                case esriUnits.Meters:
+                case esriUnits.esriMeters:
                     sDisplayUnits = "Meters";
                     break;
-                case esriUnits.Miles:
+                case esriUnits.esriMiles:
                     sDisplayUnits = "Miles";
                     break;
-                case esriUnits.Millimeters:
+                case esriUnits.esriMillimeters:
                     sDisplayUnits = "Millimeters";
                     break;
-                case esriUnits.NauticalMiles:
+                case esriUnits.esriNauticalMiles:
                     sDisplayUnits = "Nautical Miles";
                     break;
-                case esriUnits.Yards:
+                case esriUnits.esriYards:
                     sDisplayUnits = "Yards";
                     break;
             }

@@ -835,13 +835,14 @@ namespace MapHelpers
         {
             switch (Units)
             {
-                case AreaUnit.Centimeters2:
-                case AreaUnit.Decimeters2:
+                case AreaUnit.SquareCentimeters:
+                case AreaUnit.SquareDecimeters:
                 case AreaUnit.Hectares:
-                case AreaUnit.Kilometers2:
-                case AreaUnit.Meters2:
-                case AreaUnit.Millimeters2:
+                case AreaUnit.SquareKilometers:
+                case AreaUnit.SquareMeters:
+                case AreaUnit.SquareMillimeters:
                 case AreaUnit.Mu:
+                case AreaUnit.Ares:
                     return true;
                 default:
                     return false;
@@ -854,23 +855,26 @@ namespace MapHelpers
             switch (inUnits)
             {
                 // reverses the metric conversion we had
-                case AreaUnit.Centimeters2:
-                    dRes *= 100;
-                    break;
-                case AreaUnit.Decimeters2:
-                    dRes *= 10000;
-                    break;
-                case AreaUnit.Hectares:
+                case AreaUnit.SquareCentimeters:
                     dRes *= 0.0001;
                     break;
-                case AreaUnit.Kilometers2:
-                    dRes *= 0.1 * 0.1;
+                case AreaUnit.SquareDecimeters:
+                    dRes *= 0.01;
                     break;
-                case AreaUnit.Millimeters2:
+                case AreaUnit.Hectares:
+                    dRes *= 10000;
+                    break;
+                case AreaUnit.SquareKilometers:
                     dRes *= 1000000;
                     break;
-                case AreaUnit.Mu:
+                case AreaUnit.SquareMillimeters:
                     dRes *= 0.000001;
+                    break;
+                case AreaUnit.Mu:
+                    dRes *= 10000.0 / 15;
+                    break;
+                case AreaUnit.Ares:
+                    dRes *= 100;
                     break;
             }
             return dRes;
@@ -881,23 +885,26 @@ namespace MapHelpers
             double dRes = dVal;
             switch (outUnits)
             {
-                case AreaUnit.Centimeters2:
-                    dRes /= 100;
-                    break;
-                case AreaUnit.Decimeters2:
-                    dRes /= 10000;
-                    break;
-                case AreaUnit.Hectares:
+                case AreaUnit.SquareCentimeters:
                     dRes /= 0.0001;
                     break;
-                case AreaUnit.Kilometers2:
-                    dRes /= 0.1 * 0.1;
+                case AreaUnit.SquareDecimeters:
+                    dRes /= 0.01;
                     break;
-                case AreaUnit.Millimeters2:
+                case AreaUnit.Hectares:
+                    dRes /= 10000;
+                    break;
+                case AreaUnit.SquareKilometers:
                     dRes /= 1000000;
                     break;
-                case AreaUnit.Mu:
+                case AreaUnit.SquareMillimeters:
                     dRes /= 0.000001;
+                    break;
+                case AreaUnit.Mu:
+                    dRes /= 10000.0 / 15;
+                    break;
+                case AreaUnit.Ares:
+                    dRes /= 100;
                     break;
             }
             return dRes;
@@ -914,13 +921,13 @@ namespace MapHelpers
                     dRes *= 43560;
                     break;
                 // assume international
-                case AreaUnit.Inches2:
+                case AreaUnit.SquareInches:
                     dRes /= 144;
                     break;
-                case AreaUnit.Miles2:
+                case AreaUnit.SquareMiles:
                     dRes *= 5280 * 5280;
                     break;
-                case AreaUnit.Yards2:
+                case AreaUnit.SquareYards:
                     dRes *= 3 * 3;
                     break;
             }
@@ -938,13 +945,13 @@ namespace MapHelpers
                     dRes /= 43560;
                     break;
                 // assume international
-                case AreaUnit.Inches2:
+                case AreaUnit.SquareInches:
                     dRes *= 144;
                     break;
-                case AreaUnit.Miles2:
+                case AreaUnit.SquareMiles:
                     dRes /= 5280 * 5280;
                     break;
-                case AreaUnit.Yards2:
+                case AreaUnit.SquareYards:
                     dRes /= 3 * 3;
                     break;
             }

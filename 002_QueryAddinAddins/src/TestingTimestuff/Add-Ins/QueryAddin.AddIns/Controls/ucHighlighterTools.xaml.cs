@@ -14,9 +14,7 @@ namespace QueryAddin
     using GraphicsLayer = ESRI.ArcGIS.Client.GraphicsLayer;
     using ESRI.ArcGIS.Client;
     using MapHelpers;
-    using MapHelpers.LORLEVOConfigFile;
     using ESRI.ArcGIS.Client.Tasks;
-    using ESRI.ArcGIS.Client.Toolkit.DataSources;
     using ESRI.ArcGIS.Client.Extensibility;
     using System.Windows.Resources;
     using System.Windows.Media.Imaging;
@@ -62,7 +60,7 @@ namespace QueryAddin
 
             this._highlighterTool = new HighlighterTool()
             {
-                ToolType = HighlighterToolType.Yellow,
+                ToolType = HighlighterToolType.HighlightYellow,
                 ID = Guid.NewGuid().ToString()
             };
             this._highlighterTool.Checked += new EventHandler(_highlighterTool_Checked);
@@ -70,7 +68,7 @@ namespace QueryAddin
 
             this._eraserTool = new HighlighterTool()
             {
-                ToolType = HighlighterToolType.EraseEntire,
+                ToolType = HighlighterToolType.EraserEntire,
                 ID = Guid.NewGuid().ToString()
             };
             this._eraserTool.Checked += new EventHandler(_eraserTool_Checked);
@@ -121,7 +119,7 @@ namespace QueryAddin
 
         void miHighlightYellow_Click(object sender, RoutedEventArgs e)
         {
-            this._highlighterTool.ToolType = HighlighterToolType.Yellow;
+            this._highlighterTool.ToolType = HighlighterToolType.HighlightYellow;
             SetCursor(MyToolType.Highlighter);
             SetIcon(MyToolType.Highlighter);
 
@@ -130,7 +128,7 @@ namespace QueryAddin
 
         void miHighlightGreen_Click(object sender, RoutedEventArgs e)
         {
-            this._highlighterTool.ToolType = HighlighterToolType.Green;
+            this._highlighterTool.ToolType = HighlighterToolType.HighlightGreen;
             SetCursor(MyToolType.Highlighter);
             SetIcon(MyToolType.Highlighter);
 
@@ -139,7 +137,7 @@ namespace QueryAddin
 
         void miHighlightBlue_Click(object sender, RoutedEventArgs e)
         {
-            this._highlighterTool.ToolType = HighlighterToolType.Blue;
+            this._highlighterTool.ToolType = HighlighterToolType.HighlightBlue;
             SetCursor(MyToolType.Highlighter);
             SetIcon(MyToolType.Highlighter);
 
@@ -154,7 +152,7 @@ namespace QueryAddin
 
         void miEraseEntire_Click(object sender, RoutedEventArgs e)
         {
-            this._eraserTool.ToolType = HighlighterToolType.EraseEntire;
+            this._eraserTool.ToolType = HighlighterToolType.EraserEntire;
             SetCursor(MyToolType.Eraser);
             SetIcon(MyToolType.Eraser);
 
@@ -163,7 +161,7 @@ namespace QueryAddin
 
         void miEraseSmall_Click(object sender, RoutedEventArgs e)
         {
-            this._eraserTool.ToolType = HighlighterToolType.EraseSmall;
+            this._eraserTool.ToolType = HighlighterToolType.EraserSmall;
             SetCursor(MyToolType.Eraser);
             SetIcon(MyToolType.Eraser);
 
@@ -172,7 +170,7 @@ namespace QueryAddin
 
         void miEraseMedium_Click(object sender, RoutedEventArgs e)
         {
-            this._eraserTool.ToolType = HighlighterToolType.EraseMedium;
+            this._eraserTool.ToolType = HighlighterToolType.EraserMedium;
             SetCursor(MyToolType.Eraser);
             SetIcon(MyToolType.Eraser);
 
@@ -181,7 +179,7 @@ namespace QueryAddin
 
         void miEraseLarge_Click(object sender, RoutedEventArgs e)
         {
-            this._eraserTool.ToolType = HighlighterToolType.EraseLarge;
+            this._eraserTool.ToolType = HighlighterToolType.EraserLarge;
             SetCursor(MyToolType.Eraser);
             SetIcon(MyToolType.Eraser);
 
@@ -206,13 +204,13 @@ namespace QueryAddin
             string cursorImage = "/QueryAddin.Addins;component/Images/";
             switch (tool.ToolType)
             {
-                case HighlighterToolType.Yellow:
+                case HighlighterToolType.HighlightYellow:
                     cursorImage += "CursorHighlighterYellow.png";
                     break;
-                case HighlighterToolType.Green:
+                case HighlighterToolType.HighlightGreen:
                     cursorImage += "CursorHighlighterGreen.png";
                     break;
-                case HighlighterToolType.Blue:
+                case HighlighterToolType.HighlightBlue:
                     cursorImage += "CursorHighlighterBlue.png";
                     break;
                 default:
@@ -257,25 +255,25 @@ namespace QueryAddin
             string iconImage = "/QueryAddin.Addins;component/Images/";
             switch (ht)
             {
-                case HighlighterToolType.Yellow:
+                case HighlighterToolType.HighlightYellow:
                     iconImage += "HighlightYellow.png";
                     break;
-                case HighlighterToolType.Green:
+                case HighlighterToolType.HighlightGreen:
                     iconImage += "HighlightGreen.png";
                     break;
-                case HighlighterToolType.Blue:
+                case HighlighterToolType.HighlightBlue:
                     iconImage += "HighlightBlue.png";
                     break;
-                case HighlighterToolType.EraseEntire:
+                case HighlighterToolType.EraserEntire:
                     iconImage += "EraseEntire.png";
                     break;
-                case HighlighterToolType.EraseSmall:
+                case HighlighterToolType.EraserSmall:
                     iconImage += "EraseSmall.png";
                     break;
-                case HighlighterToolType.EraseMedium:
+                case HighlighterToolType.EraserMedium:
                     iconImage += "EraseMedium.png";
                     break;
-                case HighlighterToolType.EraseLarge:
+                case HighlighterToolType.EraserLarge:
                     iconImage += "EraseLarge.png";
                     break;
             }
