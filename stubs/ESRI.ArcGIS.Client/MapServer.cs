@@ -50,7 +50,7 @@ namespace ESRI.ArcGIS.Client
             if (int.TryParse(s.Substring(iSlash + 1), out int iId))
             {
                 iLayerId = iId;
-                s = s.Substring(0, iSlash);
+                s = s.Substring(0, iSlash).TrimEnd('/');
             }
             foreach (string sKind in new[] { "/MapServer", "/FeatureServer" })
             {

@@ -36,14 +36,14 @@ namespace MapHelpers
                 _popup.VerticalOffset = ptOffset.Y;
                 _popup.IsOpen = true;
             }
-            _popup.Visibility = System.Windows.Visibility.Visible;
+            _popup.IsOpen = true;
         }
 
         //--------------------------------------------------------------------------------
         public void HideToolbar()
         {
             if (_popup != null)
-                _popup.Visibility = System.Windows.Visibility.Collapsed;
+                _popup.IsOpen = false;
         }
 
         //--------------------------------------------------------------------------------

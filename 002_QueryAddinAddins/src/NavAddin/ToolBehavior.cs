@@ -29,7 +29,7 @@ namespace NavAddin
             base.OnAttached();
             Current = this;
             AssociatedObject.MouseMove += Map_MouseMove;
-            AssociatedObject.MouseLeave += Map_MouseMove;
+            AssociatedObject.MouseLeave += Map_MouseMove;     // off the map the image is not drawn
         }
 
         // stores the tool, or replaces the one under the same key
