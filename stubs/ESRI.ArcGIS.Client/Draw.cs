@@ -25,6 +25,7 @@ namespace ESRI.ArcGIS.Client
     {
         private Map _map;
         private bool _bEnabled;
+        private DrawMode _mode;
         private List<MapPoint> _pts = new List<MapPoint>();
 
         public Draw(Map map)
@@ -35,8 +36,17 @@ namespace ESRI.ArcGIS.Client
             _map.MouseLeftButtonUp += Map_MouseLeftButtonUp;
         }
 
-        public DrawMode DrawMode { get; set; }
         public SimpleLineSymbol LineSymbol { get; set; }
+
+        public DrawMode DrawMode
+        {
+            get { return _mode; }
+            set
+            {
+                _mode = value;
+                _pts.Clear();       // a drawing in progress is dropped
+            }
+        }
 
         public bool IsEnabled
         {

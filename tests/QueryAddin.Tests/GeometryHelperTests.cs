@@ -140,10 +140,15 @@ namespace QueryAddin.Tests
             Assert.Equal(4968191.9302, merc.Y, 3);
             Assert.Equal(102100, merc.SpatialReference.WKID);
 
+            // back as Go To XY does (4269), and as Identify shows a 102100 map's location (4326)
+            gh.ProjectPointAsync(merc, new SpatialReference(4269));
             gh.ProjectPointAsync(merc, new SpatialReference(4326));
-            MapPoint geo = (MapPoint)results[1];
-            Assert.Equal(-74, geo.X, 9);
-            Assert.Equal(40.7, geo.Y, 9);
+            foreach (MapPoint geo in new[] { (MapPoint)results[1], (MapPoint)results[2] })
+            {
+                Assert.Equal(-74, geo.X, 9);
+                Assert.Equal(40.7, geo.Y, 9);
+            }
+            Assert.Equal(4269, ((MapPoint)results[1]).SpatialReference.WKID);
         }
 
         [Fact]
