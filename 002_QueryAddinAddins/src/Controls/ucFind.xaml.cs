@@ -345,7 +345,7 @@ namespace QueryAddin {
             cbLayers.Items.Add (lsi);
             _QueryableLayers.Add (lsi);
          }
-         cbLayers.SelectedIndex = 0; // Select by default LayerSearchType.Visible.
+         cbLayers.SelectedIndex = 0; // Select by default LayerSearchType.VISIBLE.
          _SearchType = LayerSearchType.Visible;
       }
 
