@@ -57,7 +57,7 @@ namespace NavAddin
             }
             if (_adorner != null)
             {
-                _adorner.Cursor = cursor;
+                _adorner.CursorDef = cursor;
                 _adorner.InvalidateVisual();
             }
         }
@@ -75,7 +75,7 @@ namespace NavAddin
         /// </summary>
         private class CursorAdorner : Adorner
         {
-            public new MouseCursorDef Cursor;
+            public MouseCursorDef CursorDef;
             public Point Position;
 
             public CursorAdorner(UIElement MyMap) : base(MyMap)
@@ -85,11 +85,11 @@ namespace NavAddin
 
             protected override void OnRender(DrawingContext dc)
             {
-                if (Cursor == null || Cursor.CursorImage == null || !AdornedElement.IsMouseOver)
+                if (CursorDef == null || CursorDef.CursorImage == null || !AdornedElement.IsMouseOver)
                     return;
-                Rect rc = new Rect(Position.X - Cursor.HotSpot.X, Position.Y - Cursor.HotSpot.Y,
-                                   Cursor.CursorImage.PixelWidth, Cursor.CursorImage.PixelHeight);
-                dc.DrawImage(Cursor.CursorImage, rc);
+                Rect rc = new Rect(Position.X - CursorDef.HotSpot.X, Position.Y - CursorDef.HotSpot.Y,
+                                   CursorDef.CursorImage.PixelWidth, CursorDef.CursorImage.PixelHeight);
+                dc.DrawImage(CursorDef.CursorImage, rc);
             }
         }
     }
