@@ -38,8 +38,6 @@ namespace ESRI.ArcGIS.Client.Geometry
         public double X { get; set; }
         public double Y { get; set; }
 
-        public MapPoint() { }
-
         public MapPoint(double x, double y)
         {
             X = x;
@@ -114,8 +112,6 @@ namespace ESRI.ArcGIS.Client.Geometry
         public double YMin { get; set; }
         public double XMax { get; set; }
         public double YMax { get; set; }
-
-        public Envelope() { }
 
         public Envelope(double xmin, double ymin, double xmax, double ymax)
         {
