@@ -70,7 +70,7 @@ namespace QueryAddin.Tests
         public void AreaUnitsConvertBothWays(AreaUnit unit, double dPerSquareMeter)
         {
             clsGeometryHelper gh = new clsGeometryHelper();
-            Assert.Equal(1, gh.ConvertAreaUnit(dPerSquareMeter, unit, AreaUnit.SquareMeters) / 1, 9);
+            Assert.Equal(1, gh.ConvertAreaUnit(dPerSquareMeter, unit, AreaUnit.SquareMeters), 9);
             Assert.Equal(dPerSquareMeter, gh.ConvertAreaUnit(1, AreaUnit.SquareMeters, unit), 12);
             Assert.Equal(dPerSquareMeter * 0.09290304, gh.ConvertAreaUnit(1, AreaUnit.SquareFeet, unit), 12);
         }
@@ -156,7 +156,7 @@ namespace QueryAddin.Tests
         {
             List<object> results = new List<object>();
             clsGeometryHelper gh = Helper(results);
-            gh.ProjectPointAsync(new MapPoint(1, 2) { SpatialReference = new SpatialReference(2230) }, new SpatialReference(4326), "state");
+            gh.ProjectPointAsync(new MapPoint(1, 2) { SpatialReference = new SpatialReference(2230) }, new SpatialReference(4326));
             gh.ProjectPointAsync(new MapPoint(1, 2), new SpatialReference(4326));
             Assert.IsType<NotSupportedException>(results[0]);
             Assert.IsType<ArgumentException>(results[1]);
