@@ -369,6 +369,7 @@ namespace QueryAddin
       // Get display name
       String sDisplayName = layer.GetValue(MapApplication.LayerNameProperty) as String;
       idLayer.Value = sDisplayName;
+      idLayer.LayerIndex = this._iLayerIndex;
       idLayer.IsExpanded = true;
       idLayer.IsSelected = false;
       idLayer.RelatedRecords = new ObservableCollection<MapHelpers.IdentifyFeature>();
@@ -438,7 +439,7 @@ namespace QueryAddin
       Status("Identified " + this._iResultCount.ToString() + " feature" + ((this._iResultCount > 1) ? "s" : ""));
 
       idLayer = (MapHelpers.IdentifyFeature)(_TreeViewData[0]);
-      if (layer is FeatureLayer)
+      if (MapHelpers.clsQueryHelper.LayerList[idLayer.LayerIndex] is FeatureLayer)
       {
         MapHelpers.IdentifyFeature idFeatCh = (MapHelpers.IdentifyFeature)(idLayer.RelatedRecords[0]);
         idFeatCh.IsSelected = true;
