@@ -73,7 +73,7 @@ namespace QueryAddin.Host
             parcels.Relationships.Add(new Relationship { Id = 0, RelatedTableId = 2, KeyField = "PARCELID", RelatedKeyField = "PARCELID" });
             parcels.Features.Add(Feature(Square(-8239500, 4967000), "OBJECTID", 1, "PARCELID", "P-100", "ZONING", 1, "USECODE", 1));
             parcels.Features.Add(Feature(Square(-8238500, 4967000), "OBJECTID", 2, "PARCELID", "P-200", "ZONING", 2, "USECODE", 2));
-            parcels.Features.Add(Feature(Square(-8237500, 4968500), "OBJECTID", 3, "PARCELID", "P-300", "ZONING", 1, "USECODE", null));
+            parcels.Features.Add(Feature(Square(-8237500, 4968500), "OBJECTID", 3, "PARCELID", "P-300", "ZONING", 1, "USECODE", 1));
 
             ServiceLayer wellLayer = new ServiceLayer { Id = 1, Name = "Wells", DisplayField = "WELLNAME" };
             wellLayer.Fields.Add(new Field { Name = "OBJECTID", Alias = "Object ID", Type = Field.FieldType.OID });
