@@ -147,15 +147,7 @@ namespace ESRI.ArcGIS.Client
 
     public class ArcGISTiledMapServiceLayer : Layer
     {
-        public string Url { get; set; }
         public string Units { get; set; }
-
-        public override void Initialize()
-        {
-            MapService svc = MapServer.Resolve(Url, out int iLayerId);
-            Units = svc == null ? null : svc.Units;
-            base.Initialize();
-        }
     }
 
     public class FeatureLayer : Layer

@@ -142,13 +142,6 @@ namespace System.Windows.Interactivity
             OnAttached();
         }
 
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
-
         protected virtual void OnAttached() { }
-        protected virtual void OnDetaching() { }
     }
 }

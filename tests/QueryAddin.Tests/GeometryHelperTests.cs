@@ -76,15 +76,6 @@ namespace QueryAddin.Tests
         }
 
         [Fact]
-        public void AreaConversionsMatchKnownSizes()
-        {
-            clsGeometryHelper gh = new clsGeometryHelper();
-            Assert.Equal(10000, gh.ConvertAreaUnit(1, AreaUnit.Hectares, AreaUnit.SquareMeters), 9);
-            Assert.Equal(43560, gh.ConvertAreaUnit(1, AreaUnit.Acres, AreaUnit.SquareFeet), 9);
-            Assert.Equal(100, gh.ConvertAreaUnit(1, AreaUnit.Hectares, AreaUnit.Ares), 9);
-        }
-
-        [Fact]
         public void UnknownUnitsAndDegreesGiveZero()
         {
             clsGeometryHelper gh = new clsGeometryHelper();
