@@ -91,6 +91,7 @@ namespace QueryAddin.Tests
             Assert.Equal("45°10'10.456\"N", gh.ToDMS(45 + 10 / 60.0 + 10.456 / 3600, false));
             Assert.Equal("122°30'0.000\"W", gh.ToDMS(-122.5, true));
             Assert.Equal(-(33 + 52 / 60.0 + 4.5 / 3600), gh.FromDMS("33°52'4.5\"S"), 9);
+            Assert.Equal(-(33 + 52 / 60.0 + 4.5 / 3600), gh.FromDMS("33° 52' 4.5\" S"), 9);
             Assert.Equal(-122.5, gh.FromDMS(gh.ToDMS(-122.5, true)), 9);
             Assert.Equal(151.2, gh.FromDMS(gh.ToDMS(151.2, true)), 6);
         }

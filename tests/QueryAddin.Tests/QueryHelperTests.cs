@@ -15,7 +15,7 @@ namespace QueryAddin.Tests
             ServiceLayer streets = new ServiceLayer { Id = 3, Name = "Streets", DisplayField = "NAME" };
             streets.Fields.Add(new Field { Name = "NAME", Alias = "Name", Type = Field.FieldType.String });
             streets.Fields.Add(new Field { Name = "LANES", Alias = "Lanes", Type = Field.FieldType.Integer });
-            foreach (object[] row in new[] { new object[] { "Oak", 2 }, new object[] { "Elm", 4 }, new object[] { "Ash", 2 }, new object[] { "Elm", 2 }, new object[] { "Pine", 6 } })
+            foreach (object[] row in new[] { new object[] { "Oak", 2 }, new object[] { "Elm", 4 }, new object[] { "Ash", 2 }, new object[] { "Elm", 2 }, new object[] { "Pine", 6 }, new object[] { null, 4 } })
             {
                 Graphic g = new Graphic();
                 g.Attributes["NAME"] = row[0];

@@ -39,7 +39,8 @@ namespace MapHelpers
             {
                 var atts = g.Attributes;
                 var key = atts.Keys.ElementAt(0);
-                lsValues.Add(atts[key].ToString());
+                if (atts[key] != null)      // a null is no value to list
+                    lsValues.Add(atts[key].ToString());
             }
             lsValues.Sort();
 

@@ -235,6 +235,9 @@ namespace QueryAddin {
                   return;
                }
             }
+            if (_iResultCount > 0) {
+               goto ShowResults; // Earlier layers found objects.
+            }
             MessageBox.Show("No features found.", "Find", MessageBoxButton.OK);
             Status ("OK");
             return;
@@ -267,6 +270,7 @@ namespace QueryAddin {
 
 
          // This was the last layer searched:
+         ShowResults:
          string sMsg;
          if (_iResultCount == 1) {
             sMsg = "One object found";
@@ -410,7 +414,7 @@ namespace QueryAddin {
                continue;
             }
             foreach (Field f in fli.Fields) {
-               sAlias = f.Alias;
+               sAlias = f.Alias ?? f.Name;
                if (dictFields.ContainsKey (sAlias)) {
                   fne = dictFields[sAlias];
                } else {

@@ -331,7 +331,7 @@ namespace MapHelpers
                     foreach (Field fld in fslInfo.Fields)
                     {
                         string sUCname = fld.Name.ToUpper();
-                        string sUCalias = fld.Alias.ToUpper();
+                        string sUCalias = (fld.Alias ?? fld.Name).ToUpper();
 
                         if ((sUCname != sUCkey) && (sUCalias != sUCkey))
                         {
@@ -662,7 +662,7 @@ namespace MapHelpers
                 foreach (Field fld in fslInfo.Fields)
                 {
                     string sUCname = fld.Name.ToUpper();
-                    string sUCalias = fld.Alias.ToUpper();
+                    string sUCalias = (fld.Alias ?? fld.Name).ToUpper();
 
                     if ((sUCname != sUCkey) && (sUCalias != sUCkey))
                     {
@@ -674,7 +674,7 @@ namespace MapHelpers
                         continue;
                     }
 
-                    string sVal = Feat.Attributes[sKey].ToString();
+                    string sVal = Convert.ToString(Feat.Attributes[sKey]);
                     foreach (FeatureType ftype in fslInfo.FeatureTypes.Values)
                     {
                         if (ftype.Id.ToString() != sVal)

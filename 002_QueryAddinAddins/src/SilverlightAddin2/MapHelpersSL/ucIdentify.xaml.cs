@@ -301,6 +301,9 @@ namespace QueryAddin
           if (IdentifyNextLayer())
             return;
         }
+        // Earlier layers found features: show them
+        if (_iResultCount > 0)
+          goto ShowResults;
         Status("No features found.");
 
         // If GeometryOnly then we are done.
@@ -436,6 +439,7 @@ namespace QueryAddin
           return;
       }
 
+      ShowResults:
       Status("Identified " + this._iResultCount.ToString() + " feature" + ((this._iResultCount > 1) ? "s" : ""));
 
       idLayer = (MapHelpers.IdentifyFeature)(_TreeViewData[0]);
@@ -778,6 +782,9 @@ namespace QueryAddin
     private void GetRelatedRecords(ArcGISDynamicMapServiceLayer dynLayer, int iSublayerID, MapHelpers.IdentifyFeature idSublayer, PostAction post = null)
     {
       FeatureLayerInfo featInfo = MapHelpers.clsQueryHelper.GetFeatureLayerInfo(this._iLayerIndex, iSublayerID);
+      // With no relationships to query, show what there is
+      if ((featInfo == null || featInfo.Relationships == null || !featInfo.Relationships.Any()) && post != null)
+        post();
       if (featInfo == null)
         return;
       if (featInfo.Relationships == null)

@@ -381,6 +381,8 @@ namespace QueryAddin
         private void ClearResults()
         {
             if (_GeomList != null) _GeomList.Clear();
+            // a line or polygon in progress goes with the list: drop it and start afresh
+            if (_bRubberBand) { _bRubberBand = false; _MeasureDrawObject.IsEnabled = false; _MeasureDrawObject.IsEnabled = true; }
             if (_bShowSum) ClearGraphics();
             string sMsg = "To measure a distance, draw a line.\n\n";
             sMsg += "To measure an area, click 'Measure An Area'\nthen draw a polygon.\n\n";

@@ -402,7 +402,7 @@ namespace MapHelpers
 
             char[] charSeparators = new char[] {'°', '\'', '"', 'W', 'E', 'S', 'N', ' '};
             // split out the characters of interest
-            string[] infoPieces = sTest.Split(charSeparators);
+            string[] infoPieces = sTest.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries);
 
             // Initialize the current index
             // We need to add different divisors to deg min, or sec results depending on 
@@ -422,7 +422,7 @@ namespace MapHelpers
                 {
                 }
 
-                if (dPiece == double.NaN)
+                if (double.IsNaN(dPiece))
                 {
                     // don't recognize... bad format string, or start piece.. then return what we have so far
                     return dRes;
