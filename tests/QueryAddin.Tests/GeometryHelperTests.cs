@@ -92,6 +92,7 @@ namespace QueryAddin.Tests
             Assert.Equal("122°30'0.000\"W", gh.ToDMS(-122.5, true));
             Assert.Equal(-(33 + 52 / 60.0 + 4.5 / 3600), gh.FromDMS("33°52'4.5\"S"), 9);
             Assert.Equal(-(33 + 52 / 60.0 + 4.5 / 3600), gh.FromDMS("33° 52' 4.5\" S"), 9);
+            Assert.True(double.IsNaN(gh.FromDMS("12x 30'")));      // Go To XY reads NaN as an invalid entry
             Assert.Equal(-122.5, gh.FromDMS(gh.ToDMS(-122.5, true)), 9);
             Assert.Equal(151.2, gh.FromDMS(gh.ToDMS(151.2, true)), 6);
         }

@@ -422,7 +422,7 @@ namespace MapHelpers
                 {
                 }
 
-                if (double.IsNaN(dPiece))
+                if (dPiece == double.NaN)
                 {
                     // don't recognize... bad format string, or start piece.. then return what we have so far
                     return dRes;
