@@ -402,9 +402,9 @@ namespace QueryAddin
             #region Rubber band hack
             Geometry g = _GeomList[0];
 
-            bool bIsPoly = (g is Polyline);
+            bool bIsLine = (g is Polyline);
             PointCollection ptc;
-            if (bIsPoly)
+            if (bIsLine)
             {
                 Polyline poly = g as Polyline;
                 if (poly.Paths.Count == 0)
@@ -442,7 +442,7 @@ namespace QueryAddin
             if (bAddPoint == true) return;
 
             #region End Hack
-            if (bIsPoly)
+            if (bIsLine)
             {
                 Polyline poly = g as Polyline;
                 ptc = poly.Paths[poly.Paths.Count - 1];
@@ -470,7 +470,7 @@ namespace QueryAddin
             if (_GeomList.Count == 0) return;
 
             double dLen = 0.0;
-            double dBearing = 0.0;
+            double dSegment = 0.0;
             string sBearing = "";
 
             double dArea = 0.0;
@@ -497,17 +497,17 @@ namespace QueryAddin
                     double dL = 0.0;
                     double dA = 0.0;
 
-                    ObservableCollection<PointCollection> errs;
+                    ObservableCollection<PointCollection> parts;
                     if (bLine)
                     {
                         Polyline poly = g as Polyline;
-                        errs = poly.Paths;
+                        parts = poly.Paths;
                         dL = Euclidian.Length(poly);
                     }
                     else
                     {
                         Polygon poly = g as Polygon;
-                        errs = poly.Rings;
+                        parts = poly.Rings;
                         dL = Euclidian.Length(poly);
                         dA = Euclidian.Area(poly);
                         if (_Mode != MeasureMode.Feature)
@@ -526,14 +526,14 @@ namespace QueryAddin
 
                         if (_Mode != MeasureMode.Feature && dLen > 0.0)
                         {
-                            PointCollection ptc = errs[0];
+                            PointCollection ptc = parts[0];
                             int nCount = ptc.Count - 1;
                             if (!bLine) nCount = ptc.Count - 2;
                             MapPoint ptFirst = ptc[nCount - 1];
                             MapPoint ptLast = ptc[nCount];
-                            dBearing = clsGeometryHelper.Distance(ptFirst, ptLast);
+                            dSegment = clsGeometryHelper.Distance(ptFirst, ptLast);
 
-                            if (dBearing == 0.0) return;
+                            if (dSegment == 0.0) return;
                             sBearing = clsGeometryHelper.Bearing(ptFirst, ptLast);
                         }
                         bFirst = false;
@@ -566,7 +566,7 @@ namespace QueryAddin
             if (_Mode != MeasureMode.Feature)
             {
                 agsMsg.Append("\n Segment: ");
-                agsMsg.Append(_gh.ConvertLinearUnit(dBearing, _MapUnits, _DisplayUnits).ToString("N6"));
+                agsMsg.Append(_gh.ConvertLinearUnit(dSegment, _MapUnits, _DisplayUnits).ToString("N6"));
                 agsMsg.Append(" " + DisplayUnitToString());
                 agsMsg.Append("\n Bearing: " + sBearing);
             }
@@ -709,18 +709,18 @@ namespace QueryAddin
 
             if (geom is Polyline)
             {
-                SimpleLineSymbol simpleLineSymbol1 = new SimpleLineSymbol();
-                simpleLineSymbol1.Color = b;
-                simpleLineSymbol1.Width = 2;
-                s = simpleLineSymbol1;
+                SimpleLineSymbol lineSymbol = new SimpleLineSymbol();
+                lineSymbol.Color = b;
+                lineSymbol.Width = 2;
+                s = lineSymbol;
             }
             else
             {
-                SimpleFillSymbol simpleFillSymbol1 = new SimpleFillSymbol();
-                simpleFillSymbol1.Fill = new SolidColorBrush(Colors.Transparent);
-                simpleFillSymbol1.BorderBrush = b;
-                simpleFillSymbol1.BorderThickness = 2;
-                s = simpleFillSymbol1;
+                SimpleFillSymbol fillSymbol = new SimpleFillSymbol();
+                fillSymbol.Fill = new SolidColorBrush(Colors.Transparent);
+                fillSymbol.BorderBrush = b;
+                fillSymbol.BorderThickness = 2;
+                s = fillSymbol;
             }
 
             Graphic g = new Graphic();
