@@ -207,7 +207,7 @@ namespace QueryAddin
 
         void miResult_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem mi = ((MenuItem)sender);
+            MenuItem mi = (MenuItem)sender;
             _CurrentResult = (GoToResult)mi.Header;
             UpdateResults(false);
             clsQueryHelper.Flash(_CurrentResult.ptMap, true);
@@ -217,14 +217,14 @@ namespace QueryAddin
         void _gh_ProjectPointCompleted(object sender, GeometryResultArgs e)
         {
             // Fill in whichever point is still missing
-            MapPoint ptMap = ((MapPoint)e.Geometry);
+            MapPoint ptProjected = (MapPoint)e.Geometry;
             if (_CurrentResult.ptDD == null)
             {
-                _CurrentResult.ptDD = ptMap;
+                _CurrentResult.ptDD = ptProjected;
             }
             else
             {
-                _CurrentResult.ptMap = ptMap;
+                _CurrentResult.ptMap = ptProjected;
             }
             SetHeader(_CurrentResult);
             MenuItem mi = new MenuItem();
@@ -248,7 +248,7 @@ namespace QueryAddin
             if ((txtX.Text == "") || (txtY.Text == "")) { return false; }
 
             // Input depends on the units they were entered in
-            bool bDoable = (_EntryUnits == esriUnits.esriDecimalDegrees);
+            bool bDegrees = (_EntryUnits == esriUnits.esriDecimalDegrees);
             double dX = GetEntryAsDouble(txtX);
             if (double.IsNaN(dX))
             {
@@ -266,7 +266,7 @@ namespace QueryAddin
             MapPoint ptCmp;
             if (_CurrentResult != null)
             {
-                if (bDoable)
+                if (bDegrees)
                 {
                     ptCmp = _CurrentResult.ptDD;
                 }
@@ -284,7 +284,7 @@ namespace QueryAddin
             SpatialReference sr = new SpatialReference();
             sr.WKID = 4269;
             SpatialReference srTo;
-            if (bDoable)
+            if (bDegrees)
             {
                 Pt.SpatialReference = sr;
                 _CurrentResult.ptDD = Pt;
@@ -314,24 +314,24 @@ namespace QueryAddin
             }
             this.txtX.Text = "";
             this.txtY.Text = "";
-            bool bDoable = (_EntryUnits == esriUnits.esriDecimalDegrees);
+            bool bDegrees = (_EntryUnits == esriUnits.esriDecimalDegrees);
             // Header
-            string sTmp = "Go To XY (";
+            string sTitle = "Go To XY (";
             if (_bDMS)
             {
-                sTmp += "Degrees Minutes Seconds)";
+                sTitle += "Degrees Minutes Seconds)";
             }
-            else if (bDoable)
+            else if (bDegrees)
             {
-                sTmp += "Decimal Degrees)";
+                sTitle += "Decimal Degrees)";
             }
             else
             {
-                sTmp += this.miMapUnits.Header.ToString() + ")";
+                sTitle += this.miMapUnits.Header.ToString() + ")";
             }
-            _pParent.SetTitle(sTmp);
+            _pParent.SetTitle(sTitle);
             // Labels
-            if (bDoable)
+            if (bDegrees)
             {
                 this.lblX.Content = "Long:";
                 this.lblY.Content = "Lat:";
@@ -383,8 +383,8 @@ namespace QueryAddin
         private void SetHeader(GoToResult gtResult)
         {
             MapPoint pt;
-            bool bDoable = (_EntryUnits == esriUnits.esriDecimalDegrees);
-            if (bDoable)
+            bool bDegrees = (_EntryUnits == esriUnits.esriDecimalDegrees);
+            if (bDegrees)
             {
                 pt = gtResult.ptDD;
                 if (_bDMS)
@@ -448,7 +448,7 @@ namespace QueryAddin
             public string Header;
             public override string ToString()
             {
-                return Header.ToString();
+                return Header;
             }
 
         }
