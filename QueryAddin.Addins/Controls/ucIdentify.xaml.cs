@@ -155,7 +155,7 @@ namespace QueryAddin
           _pParent.ShowWindow();
         };
 
-      if ((layer is ArcGISDynamicMapServiceLayer))
+      if (layer is ArcGISDynamicMapServiceLayer)
       {
         // Get the sublayer ID
         int iSublayerID = idFeat.SublayerID;
@@ -320,8 +320,8 @@ namespace QueryAddin
       Layer layer = MapHelpers.clsQueryHelper.LayerList[this._iLayerIndex];
 
       // Create temp object that will come in handy later
-      Dictionary<string, List<MapHelpers.IdentifyFeature>> _idLayers = new Dictionary<string, List<MapHelpers.IdentifyFeature>> ();
-      Dictionary<int, string> _idSublayerNames = new Dictionary<int, string>();
+      Dictionary<string, List<MapHelpers.IdentifyFeature>> idLayers = new Dictionary<string, List<MapHelpers.IdentifyFeature>> ();
+      Dictionary<int, string> idSublayerNames = new Dictionary<int, string>();
       String sSublayerName;
       int iSublayerID;
       MapHelpers.IdentifyFeature idVisItem;
@@ -342,15 +342,15 @@ namespace QueryAddin
 
         idVisItem = MapHelpers.clsQueryHelper.BuildIdentifyFeature(_iLayerIndex, iSublayerID, result);
 
-        if (!_idLayers.ContainsKey(sSublayerName))
+        if (!idLayers.ContainsKey(sSublayerName))
         {
           lst = new List<MapHelpers.IdentifyFeature>();
-          _idLayers[sSublayerName] = lst;
-          _idSublayerNames[result.LayerId] = sSublayerName;
+          idLayers[sSublayerName] = lst;
+          idSublayerNames[result.LayerId] = sSublayerName;
         }
         else
         {
-          lst = (List<MapHelpers.IdentifyFeature>)_idLayers[sSublayerName];
+          lst = idLayers[sSublayerName];
         }
         lst.Add(idVisItem);
 
@@ -360,7 +360,7 @@ namespace QueryAddin
 
       // Sort temp object
       List<int> alSortedSublayerIDs = new List<int>();
-      foreach (int key in _idSublayerNames.Keys)
+      foreach (int key in idSublayerNames.Keys)
       {
         alSortedSublayerIDs.Add(key);
       }
@@ -368,7 +368,6 @@ namespace QueryAddin
 
       // Create root item
       MapHelpers.IdentifyFeature idLayer = new MapHelpers.IdentifyFeature();
-      Layer layerInList = MapHelpers.clsQueryHelper.LayerList[this._iLayerIndex];
       // Get display name
       String sDisplayName = layer.GetValue(MapApplication.LayerNameProperty) as String;
       idLayer.Value = sDisplayName;
@@ -389,8 +388,8 @@ namespace QueryAddin
         int iFirstSublayer = alSortedSublayerIDs.FirstOrDefault();
 
         // Get results for that sublayer name
-        sSublayerName = _idSublayerNames[iFirstSublayer];
-        lst = (List<MapHelpers.IdentifyFeature>)_idLayers[sSublayerName];
+        sSublayerName = idSublayerNames[iFirstSublayer];
+        lst = idLayers[sSublayerName];
 
         // Create the sublayer item
         foreach (MapHelpers.IdentifyFeature idch in lst)
@@ -408,14 +407,14 @@ namespace QueryAddin
         ArcGISDynamicMapServiceLayer dynLayer = (ArcGISDynamicMapServiceLayer)layer;
         foreach(int iSublayerKey in alSortedSublayerIDs)
         {
-          sSublayerName = _idSublayerNames[iSublayerKey];
+          sSublayerName = idSublayerNames[iSublayerKey];
           MapHelpers.IdentifyFeature idSublayer = new MapHelpers.IdentifyFeature();
           idSublayer.Value = sSublayerName;
           idSublayer.IsExpanded = true;
           idSublayer.IsSelected = false;
           idSublayer.RelatedRecords = new ObservableCollection<MapHelpers.IdentifyFeature>();
 
-          lst = (List<MapHelpers.IdentifyFeature>)_idLayers[sSublayerName];
+          lst = idLayers[sSublayerName];
           foreach (MapHelpers.IdentifyFeature idch in lst)
           {
             idSublayer.RelatedRecords.Add(idch);
@@ -442,16 +441,16 @@ namespace QueryAddin
       ShowResults:
       Status("Identified " + this._iResultCount.ToString() + " feature" + ((this._iResultCount > 1) ? "s" : ""));
 
-      idLayer = (MapHelpers.IdentifyFeature)(_TreeViewData[0]);
+      idLayer = _TreeViewData[0];
       if (MapHelpers.clsQueryHelper.LayerList[idLayer.LayerIndex] is FeatureLayer)
       {
-        MapHelpers.IdentifyFeature idFeatCh = (MapHelpers.IdentifyFeature)(idLayer.RelatedRecords[0]);
+        MapHelpers.IdentifyFeature idFeatCh = idLayer.RelatedRecords[0];
         idFeatCh.IsSelected = true;
       }
       else
       {
-        MapHelpers.IdentifyFeature idSubchild = (MapHelpers.IdentifyFeature)(idLayer.RelatedRecords[0]);
-        MapHelpers.IdentifyFeature idFeatCh = (MapHelpers.IdentifyFeature)(idSubchild.RelatedRecords[0]);
+        MapHelpers.IdentifyFeature idSubchild = idLayer.RelatedRecords[0];
+        MapHelpers.IdentifyFeature idFeatCh = idSubchild.RelatedRecords[0];
         idFeatCh.IsSelected = true;
       }
       _bFlashItem = false;
@@ -466,7 +465,7 @@ namespace QueryAddin
     private void queryTask_ExecuteRelationshipQueryCompleted(object sender, RelationshipEventArgs e)
     {
       // Get tag data
-      RelTag relTag = (RelTag)((TaskEventArgs)e).UserState;
+      RelTag relTag = (RelTag)e.UserState;
       int iLayerIndex = relTag.iLayerIndex;
       int iRelatedID = relTag.iRelatedID;
       MapHelpers.IdentifyFeature idSubLayer = relTag.idSubLayer;
@@ -527,9 +526,9 @@ namespace QueryAddin
 
     private void _gh_ProjectPointCompleted(object sender, MapHelpers.GeometryResultArgs e)
     {
-      MapPoint map = (MapPoint)e.Geometry;
-      double dX = map.X;
-      double dY = map.Y;
+      MapPoint ptProjected = (MapPoint)e.Geometry;
+      double dX = ptProjected.X;
+      double dY = ptProjected.Y;
       if (_bDMS)
       {
         String sLocation = _gh.ToDMS(dX, true) + " " + _gh.ToDMS(dY, false);
@@ -870,8 +869,7 @@ namespace QueryAddin
 
     private void DisplayXY(Double dX, Double dY)
     {
-      String sLocation = "";
-      sLocation = dX.ToString("N3") + " " + dY.ToString("N3");
+      String sLocation = dX.ToString("N3") + " " + dY.ToString("N3");
       switch (_DisplayUnits)
       {
         case esriUnits.esriMeters:
