@@ -124,7 +124,7 @@ namespace QueryAddin {
 
          if (grdResults.Visibility == Visibility.Visible) {
             // Results visible:
-            Height = 430; // ExpanderHeight + BaseHeight;
+            Height = ExpanderHeight + BaseHeight;
             MaxHeight = double.PositiveInfinity;
          } else {
             MaxHeight = BaseHeight;
@@ -357,7 +357,6 @@ namespace QueryAddin {
          // The field dropdown can be filled with all fields in every queryable layer or
          // only one layer depending on the search type.
          LayerSearchItem lsi;
-         ArcGISDynamicMapServiceLayer ms;
          bool bSingleLayer = _SearchType == LayerSearchType.Single;
          bool bUseVisibleLayers = _SearchType == LayerSearchType.Visible;
          Layer layer;
@@ -370,7 +369,6 @@ namespace QueryAddin {
             for (int iIndex = 0, iCount = clsQueryHelper.LayerList.Count; iIndex < iCount; iIndex++) {
                layer = clsQueryHelper.LayerList[iIndex];
                if (layer is ArcGISDynamicMapServiceLayer) {
-                  ms = (ArcGISDynamicMapServiceLayer) layer;
                   dictQueryable[iIndex] = clsQueryHelper.GetQueryableSublayers (iIndex, true, dScale);
                }
             }
@@ -408,7 +406,6 @@ namespace QueryAddin {
          List<string> llSingleFields = new List<string> ();
 
          foreach (LayerSearchItem l in lsiMerged) {
-            layer = clsQueryHelper.LayerList[l.LayerIndex];
             fli = clsQueryHelper.GetFeatureLayerInfo (l.LayerIndex, l.SubLayerID);
             if (fli == null) {
                continue;
