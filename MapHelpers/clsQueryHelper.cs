@@ -8,7 +8,6 @@ using ESRI.ArcGIS.Client.Geometry;
 using ESRI.ArcGIS.Client.Tasks;
 using ESRI.ArcGIS.Client.FeatureService;
 using ESRI.ArcGIS.Client.Symbols;
-using ESRI.ArcGIS.Client.Geometry;
 
 namespace MapHelpers
 {
