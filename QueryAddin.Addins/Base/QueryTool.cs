@@ -19,10 +19,10 @@ namespace QueryAddin
 
         public void InitializeTool(DrawMode MyDrawMode = DrawMode.None, BitmapImage MyCursorImage = null, Point MyHotPoint = new Point())
         {
-            MouseCursorDef tFromDef = null;
+            MouseCursorDef tCursorDef = null;
             if (MyCursorImage != null)
             {
-                tFromDef = new MouseCursorDef
+                tCursorDef = new MouseCursorDef
                 {
                     CursorImage = MyCursorImage,
                     HotSpot = MyHotPoint
@@ -31,7 +31,7 @@ namespace QueryAddin
 
             _sKey = System.Guid.NewGuid().ToString();
             ToolBehavior tb = ToolBehavior.Current;
-            tb.RegisterTool(_sKey, this, tFromDef);
+            tb.RegisterTool(_sKey, this, tCursorDef);
 
             if (MyDrawMode != DrawMode.None)
             {

@@ -56,7 +56,7 @@ namespace QueryAddin
             InitializeComponent();
 
             _engine = new clsHighlighter();
-            _engine.Initialize((ESRI.ArcGIS.Client.Map)MapApplication.Current.Map, QueryBehavior.ResultsLayer);
+            _engine.Initialize(MapApplication.Current.Map, QueryBehavior.ResultsLayer);
 
             this._highlighterTool = new HighlighterTool()
             {
@@ -219,8 +219,7 @@ namespace QueryAddin
             }
 
             Point hotspot = new Point(8, 8);
-            string imageName = cursorImage;
-            Uri myUri = new Uri(imageName, UriKind.Relative);
+            Uri myUri = new Uri(cursorImage, UriKind.Relative);
             StreamResourceInfo streamResourceInfo = Application.GetResourceStream(myUri);
             BitmapImage customCursorImage = new BitmapImage();
             customCursorImage.SetSource(streamResourceInfo.Stream);
