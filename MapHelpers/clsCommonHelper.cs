@@ -92,7 +92,7 @@ namespace MapHelpers
 
         public bool IsSublayerVisible(ArcGISDynamicMapServiceLayer dynLayer, int iSublayerID, double dScale)
         {
-            bool bRes = true; ;
+            bool bRes = true;
             int[] iLyrArr = dynLayer.VisibleLayers;
             if (iLyrArr != null)
             {

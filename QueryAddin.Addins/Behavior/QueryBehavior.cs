@@ -93,8 +93,8 @@ namespace QueryAddin
                 return;
 
             string sGeoMapServerUrl = MapLayer.Url; // this is the URL of the first dynamic map service in the map
-            int iFoundFirstSlash = sGeoMapServerUrl.IndexOf("ervices/");
-            sGeoMapServerUrl = sGeoMapServerUrl.Substring(0, iFoundFirstSlash + 8);
+            int iFoundServices = sGeoMapServerUrl.IndexOf("ervices/");
+            sGeoMapServerUrl = sGeoMapServerUrl.Substring(0, iFoundServices + 8);
             sGeoMapServerUrl += "Utilities/Geometry/GeometryServer";
 
             clsGeometryHelper MyGeometryHelper = clsHelperCollection.GeometryHelper;
