@@ -153,7 +153,7 @@ namespace MapHelpers
                     ArcGISDynamicMapServiceLayer myDynLyr = (ArcGISDynamicMapServiceLayer)mylyr;
                     string sDynLyrURL = myDynLyr.Url;
                     LayerInfo[] myLyrInfoArr = myDynLyr.Layers;
-                    foreach (LayerInfo myLyrInfo in myLyrInfoArr)
+                    foreach (LayerInfo myLyrInfo in myLyrInfoArr ?? new LayerInfo[0])      // null until the layer is initialized
                     {
                         if (myLyrInfo.Name == sLayerName)
                         {
@@ -201,7 +201,7 @@ namespace MapHelpers
         {
             string sURL = "";
             LayerInfo[] myLyrInfoArr = dynLayer.Layers;
-            foreach (LayerInfo myLyrInfo in myLyrInfoArr)
+            foreach (LayerInfo myLyrInfo in myLyrInfoArr ?? new LayerInfo[0])
             {
                 if (myLyrInfo.Name == sName)
                 {

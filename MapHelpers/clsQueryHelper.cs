@@ -425,6 +425,7 @@ namespace MapHelpers
                     }
                     _grh.FlashGeometry(_Map, mapPoint, cross);
                 }
+                return;
             }
 
 

@@ -48,8 +48,8 @@ namespace MapHelpers
             {
                 if (_dHorizontalOffset == 0)
                 {
-                    _dH = MapApplication.Current.Map.ActualHeight / 50;
-                    _dV = MapApplication.Current.Map.ActualWidth / 50;
+                    _dH = MapApplication.Current.Map.ActualWidth / 50;
+                    _dV = MapApplication.Current.Map.ActualHeight / 50;
                 }
                 
                 _dHorizontalOffset += _dH;
