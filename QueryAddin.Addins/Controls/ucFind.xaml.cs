@@ -196,7 +196,10 @@ namespace QueryAddin {
 
          Status ("Querying...");
          _iLayerIndex = 0;
-         FindNextLayer(); // May return false if cannot find a valid layer to search.
+         if (FindNextLayer () == false) { // May return false if cannot find a valid layer to search.
+            MessageBox.Show("No features found.", "Find", MessageBoxButton.OK);
+            Status ("OK");
+         }
       }
 
       private void btnNew_Click (object sender, RoutedEventArgs e) {

@@ -237,6 +237,7 @@ namespace QueryAddin
 
         void _gh_Failed(object sender, HelperFailedArgs e)
         {
+            _CurrentResult = null;                          // Half filled: no point to compare or use
             string message = "Geometry operation failed:\n" + e.Error.Message;
             MessageBox.Show(message, "GoTo", MessageBoxButton.OK);
         }
